@@ -179,6 +179,107 @@ public class MainForm : Form
     private ProgressBar progressBar1;
     private Panel panel22;
 
+    public MainForm()
+    {
+        this.InitializeComponent();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && this.components != null)
+        {
+            this.components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+        this.components = new Container();
+        this.fileSystemWatcher1 = new FileSystemWatcher();
+        this.backgroundWorker1 = new BackgroundWorker();
+        this.backgroundWorker2 = new BackgroundWorker();
+        this.panel1 = new Panel { Dock = DockStyle.Top, Height = 40 };
+        this.TitleLabel = new Label { Dock = DockStyle.Top };
+        this.PathLabel = new Label { Dock = DockStyle.Top };
+        this.panel1.Controls.AddRange(new Control[] { this.PathLabel, this.TitleLabel });
+        this.tabControl1 = new TabControl { Dock = DockStyle.Fill };
+        this.tabPage1 = new TabPage("Folders");
+        this.tabPage2 = new TabPage("Items");
+        this.tabPage3 = new TabPage("Details");
+        this.tabPage4 = new TabPage("Preview");
+        this.tabControl1.TabPages.AddRange(new[] { this.tabPage1, this.tabPage2, this.tabPage3, this.tabPage4 });
+        this.panel3 = new Panel { Dock = DockStyle.Fill };
+        this.treeView1 = new TreeView { Dock = DockStyle.Fill };
+        this.panel3.Controls.Add(this.treeView1);
+        this.tabPage1.Controls.Add(this.panel3);
+        this.panel4 = new Panel { Dock = DockStyle.Fill };
+        this.listPanel1 = new ListPanel { Dock = DockStyle.Fill };
+        this.flowLayoutPanel1 = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+        this.listPanel1.Controls.Add(this.flowLayoutPanel1);
+        this.panel4.Controls.Add(this.listPanel1);
+        this.panel5 = new Panel { Dock = DockStyle.Left, Width = 200 };
+        this.treeView2 = new TreeView { Dock = DockStyle.Fill };
+        this.panel5.Controls.Add(this.treeView2);
+        this.tabPage2.Controls.AddRange(new Control[] { this.panel4, this.panel5 });
+        this.panel18 = new Panel { Dock = DockStyle.Fill };
+        this.tableLayoutPanel1 = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1 };
+        this.label7 = new Label { Dock = DockStyle.Fill };
+        this.label8 = new Label { Dock = DockStyle.Fill };
+        this.label9 = new Label { Dock = DockStyle.Fill };
+        this.tableLayoutPanel1.Controls.AddRange(new Control[] { this.label7, this.label8, this.label9 });
+        this.panel18.Controls.Add(this.tableLayoutPanel1);
+        this.panel19 = new Panel { Dock = DockStyle.Top, Height = 20 };
+        this.tabPage3.Controls.AddRange(new Control[] { this.panel18, this.panel19 });
+        this.panel20 = new Panel { Dock = DockStyle.Fill };
+        this.PreviewBrowser = new WebBrowser { Dock = DockStyle.Fill };
+        this.panel20.Controls.Add(this.PreviewBrowser);
+        this.panel21 = new Panel { Dock = DockStyle.Bottom, Height = 16 };
+        this.progressBar1 = new ProgressBar { Dock = DockStyle.Fill };
+        this.panel21.Controls.Add(this.progressBar1);
+        this.tabPage4.Controls.AddRange(new Control[] { this.panel20, this.panel21 });
+        this.panel2 = new Panel { Dock = DockStyle.Bottom, Height = 40 };
+        this.panel6 = new Panel { Dock = DockStyle.Top, Height = 20 };
+        this.panel7 = new Panel { Dock = DockStyle.Top, Height = 20 };
+        this.panel2.Controls.AddRange(new Control[] { this.panel7, this.panel6 });
+        this.panel8 = new Panel { Dock = DockStyle.Left, Width = 150 };
+        this.panel9 = new Panel { Dock = DockStyle.Left, Width = 150 };
+        this.panel10 = new Panel { Dock = DockStyle.Left, Width = 150 };
+        this.panel11 = new Panel { Dock = DockStyle.Fill };
+        this.panel6.Controls.AddRange(new Control[] { this.panel11, this.panel10, this.panel9, this.panel8 });
+        this.panel12 = new Panel { Dock = DockStyle.Left, Width = 150 };
+        this.panel13 = new Panel { Dock = DockStyle.Left, Width = 150 };
+        this.panel14 = new Panel { Dock = DockStyle.Left, Width = 150 };
+        this.panel15 = new Panel { Dock = DockStyle.Fill };
+        this.panel7.Controls.AddRange(new Control[] { this.panel15, this.panel14, this.panel13, this.panel12 });
+        this.label1 = new Label { Dock = DockStyle.Left };
+        this.CountLabel = new Label { Dock = DockStyle.Fill };
+        this.panel8.Controls.AddRange(new Control[] { this.CountLabel, this.label1 });
+        this.label2 = new Label { Dock = DockStyle.Left };
+        this.SizeLabel = new Label { Dock = DockStyle.Fill };
+        this.panel9.Controls.AddRange(new Control[] { this.SizeLabel, this.label2 });
+        this.label3 = new Label { Dock = DockStyle.Fill };
+        this.panel10.Controls.Add(this.label3);
+        this.label4 = new Label { Dock = DockStyle.Fill };
+        this.panel11.Controls.Add(this.label4);
+        this.label5 = new Label { Dock = DockStyle.Left };
+        this.ErrorLabel = new Label { Dock = DockStyle.Fill };
+        this.panel12.Controls.AddRange(new Control[] { this.ErrorLabel, this.label5 });
+        this.label6 = new Label { Dock = DockStyle.Left };
+        this.ElapsedLabel = new Label { Dock = DockStyle.Fill };
+        this.panel13.Controls.AddRange(new Control[] { this.ElapsedLabel, this.label6 });
+        this.panel16 = new Panel { Dock = DockStyle.Fill };
+        this.ProgressLabel = new Label { Dock = DockStyle.Fill };
+        this.panel16.Controls.Add(this.ProgressLabel);
+        this.panel17 = new Panel { Dock = DockStyle.Fill };
+        this.panel14.Controls.Add(this.panel16);
+        this.panel15.Controls.Add(this.panel17);
+        this.panel22 = new Panel { Dock = DockStyle.Fill };
+        this.panel22.Controls.Add(this.tabControl1);
+        this.Controls.AddRange(new Control[] { this.panel22, this.panel1, this.panel2 });
+        this.ClientSize = new Size(900, 600);
+    }
+
     /// <summary>
     /// This is the Windows API call that takes the Es* flags above. It returns the previous state,
     /// or zero if the call fails.
@@ -304,6 +405,77 @@ public class SearchForm : Form
     private Panel panel8;
     private Panel panel9;
 
+    public SearchForm()
+    {
+        this.InitializeComponent();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && this.components != null)
+        {
+            this.components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+        this.components = new Container();
+        this.backgroundWorker1 = new BackgroundWorker();
+        this.panel1 = new Panel { Dock = DockStyle.Top, Height = 24 };
+        this.label1 = new Label { Dock = DockStyle.Left };
+        this.textBox1 = new TextBox { Dock = DockStyle.Fill };
+        this.panel1.Controls.AddRange(new Control[] { this.textBox1, this.label1 });
+        this.panel2 = new Panel { Dock = DockStyle.Bottom, Height = 28 };
+        this.button1 = new Button { Dock = DockStyle.Right, Text = "OK", DialogResult = DialogResult.OK };
+        this.button2 = new Button { Dock = DockStyle.Right, Text = "Cancel", DialogResult = DialogResult.Cancel };
+        this.panel2.Controls.AddRange(new Control[] { this.button1, this.button2 });
+        this.panel3 = new Panel { Dock = DockStyle.Left, Width = 120 };
+        this.radioButton1 = new RadioButton { Dock = DockStyle.Top };
+        this.radioButton2 = new RadioButton { Dock = DockStyle.Top };
+        this.radioButton3 = new RadioButton { Dock = DockStyle.Top };
+        this.radioButton4 = new RadioButton { Dock = DockStyle.Top };
+        this.radioButton5 = new RadioButton { Dock = DockStyle.Top };
+        this.panel3.Controls.AddRange(new Control[] { this.radioButton5, this.radioButton4, this.radioButton3, this.radioButton2, this.radioButton1 });
+        this.panel4 = new Panel { Dock = DockStyle.Fill };
+        this.panel8 = new Panel { Dock = DockStyle.Fill };
+        this.treeView1 = new TreeView { Dock = DockStyle.Fill };
+        this.panel8.Controls.Add(this.treeView1);
+        this.panel9 = new Panel { Dock = DockStyle.Top, Height = 20 };
+        this.label2 = new Label { Dock = DockStyle.Left };
+        this.label3 = new Label { Dock = DockStyle.Left };
+        this.panel9.Controls.AddRange(new Control[] { this.label3, this.label2 });
+        this.panel4.Controls.AddRange(new Control[] { this.panel8, this.panel9 });
+        this.panel5 = new Panel { Dock = DockStyle.Bottom, Height = 20 };
+        this.progressBar1 = new ProgressBar { Dock = DockStyle.Fill };
+        this.label4 = new Label { Dock = DockStyle.Right };
+        this.panel5.Controls.AddRange(new Control[] { this.progressBar1, this.label4 });
+        this.panel6 = new Panel { Dock = DockStyle.Bottom, Height = 20 };
+        this.label5 = new Label { Dock = DockStyle.Left };
+        this.label6 = new Label { Dock = DockStyle.Left };
+        this.panel6.Controls.AddRange(new Control[] { this.label6, this.label5 });
+        this.panel7 = new Panel { Dock = DockStyle.Bottom, Height = 20 };
+        this.label7 = new Label { Dock = DockStyle.Fill };
+        this.panel7.Controls.Add(this.label7);
+        this.Controls.AddRange(new Control[] { this.panel4, this.panel3, this.panel1, this.panel7, this.panel6, this.panel5, this.panel2 });
+        this.AcceptButton = this.button1;
+        this.CancelButton = this.button2;
+        this.Text = "Search";
+        this.Load += new EventHandler(this.SearchForm_Load);
+        this.button1.Click += new EventHandler(this.button1_Click);
+    }
+
+    private void SearchForm_Load(object sender, EventArgs e)
+    {
+        this.textBox1.Text = this.SearchText;
+    }
+
+    private void button1_Click(object sender, EventArgs e)
+    {
+        this.SearchText = this.textBox1.Text;
+    }
+
     /// <summary>
     /// The public setter lets a caller replace the whole list as well as change its contents.
     /// </summary>
@@ -361,6 +533,32 @@ public class ItemControl : UserControl
     private System.Windows.Forms.Label label3;
     private System.Windows.Forms.Label label4;
 
+    public ItemControl()
+    {
+        this.InitializeComponent();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && this.components != null)
+        {
+            this.components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+        this.components = new Container();
+        this.label1 = new System.Windows.Forms.Label { Dock = DockStyle.Top };
+        this.panel1 = new Panel { Dock = DockStyle.Fill };
+        this.label2 = new System.Windows.Forms.Label { Dock = DockStyle.Top };
+        this.label3 = new System.Windows.Forms.Label { Dock = DockStyle.Top };
+        this.label4 = new System.Windows.Forms.Label { Dock = DockStyle.Bottom };
+        this.panel1.Controls.AddRange(new Control[] { this.label3, this.label2 });
+        this.Controls.AddRange(new Control[] { this.panel1, this.label4, this.label1 });
+    }
+
     /// <summary>
     /// The private setter means only code inside ItemControl can change the checked state.
     /// </summary>
@@ -371,13 +569,25 @@ public class ItemControl : UserControl
     /// Windows Forms designer's property grid.
     /// </summary>
     [Category("Custom Props")]
-    public string Heading { get; set; }
+    public string Heading
+    {
+        get { return this.heading; }
+        set { this.heading = value; this.label1.Text = value; }
+    }
 
     [Category("Custom Props")]
-    public string Subheading { get; set; }
+    public string Subheading
+    {
+        get { return this.subheading; }
+        set { this.subheading = value; this.label2.Text = value; }
+    }
 
     [Category("Custom Props")]
-    public string Author { get; set; }
+    public string Author
+    {
+        get { return this.author; }
+        set { this.author = value; this.label3.Text = value; }
+    }
 
     [Category("Custom Props")]
     public string Source { get; set; }
@@ -405,6 +615,10 @@ public class ItemControl : UserControl
     public string Label { get; set; }
 
     [Category("Custom Props")]
-    public string Footer { get; set; }
+    public string Footer
+    {
+        get { return this.footer; }
+        set { this.footer = value; this.label4.Text = value; }
+    }
 
 }
