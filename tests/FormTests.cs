@@ -28,7 +28,7 @@ public class FormTests
     public void KeepAwakeRequestLastsUntilCleared()
     {
         MainForm.SetThreadExecutionState(MainForm.EsContinuous | MainForm.EsSystemRequired);
-        Assert.Equal(2147483649u, MainForm.SetThreadExecutionState(MainForm.EsContinuous));
+        Assert.Equal(MainForm.EsContinuous | MainForm.EsSystemRequired, MainForm.SetThreadExecutionState(MainForm.EsContinuous));
     }
 
     [Theory]
@@ -44,7 +44,7 @@ public class FormTests
                 var box = All(form).OfType<TextBox>().Single();
                 shown = box.Text;
                 box.Text = "new text";
-                ((Button)(ok ? form.AcceptButton : form.CancelButton)).PerformClick();
+                (ok ? form.AcceptButton : form.CancelButton).PerformClick();
             };
             Assert.Equal(ok ? DialogResult.OK : DialogResult.Cancel, form.ShowDialog());
             Assert.Equal("old text", shown);
