@@ -43,7 +43,7 @@ public class MainForm : Form
     /// This static field hides Form.ActiveForm. Inside MainForm, a bare ActiveForm means this
     /// field, not the Windows Forms property for the focused form.
     /// </summary>
-    internal static MainForm ActiveForm;
+    internal static new MainForm ActiveForm;
     private SearchForm searchForm;
     private List<ItemControl> items;
     private ItemControl selectedItem;
